@@ -3,8 +3,8 @@ using Xunit;
 namespace GarvoRia.Ftp {
 
 public sealed class DetectorTests {
-    // Ticks once a second from t0 to t1 (by default at a 200 W target, threshold 150 W) on a step that began
-    // at stepAt; returns the last phase.
+    // Ticks once a second from t0 to t1 (by default at a 200 W target, threshold 150 W) on a step
+    // that began at stepAt; returns the last phase.
     static FtpPhase Ride(FtpDetector d, int t0, int t1, double w, double cad = 90, double target = 200, int stepAt = 0) {
         for (var t = t0; t <= t1; t++) d.Tick(t, w, cad, false, null, target, t - stepAt);
         return d.Phase;
