@@ -40,7 +40,7 @@ public static class FtpTest {
         if (t < WarmupSec) return 0;
         // Each minute after warmup is one step: t = 425 gives (425 − 360) / 60 = 1, plus 1, so
         // minute 2. Past the last step it holds at 33.
-        var m = (int)((t - WarmupSec) / 60) + 1;
+        var m = (int)((t - WarmupSec) / StepSec) + 1;
         return m <= NSteps ? m : NSteps;
     }
 
@@ -49,7 +49,7 @@ public static class FtpTest {
         if (t < WarmupSec) return t;
         // Counts from zero again at each minute after warmup. The detector's grace period depends
         // on this.
-        return (t - WarmupSec) % 60d;
+        return (t - WarmupSec) % StepSec;
     }
 
     /// <summary>
