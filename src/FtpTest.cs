@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace GarvoRia.Ftp {
 
@@ -63,7 +64,7 @@ public static class FtpTest {
 /// окно 60 с, best = максимум среднего по полным окнам. Один тест = один инстанс.
 /// </summary>
 public sealed class Best1Min {
-    readonly System.Collections.Generic.Queue<double> window = new System.Collections.Generic.Queue<double>(64);
+    readonly Queue<double> window = new Queue<double>(64);
     double windowSum;
     double secSum;
     int secCount;
